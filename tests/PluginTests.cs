@@ -13,8 +13,6 @@ using Scenario.Home;
 using Scenario.MiniGame.ExperienceCenter;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Tests
 {
     /// <summary>
