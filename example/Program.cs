@@ -2,6 +2,7 @@
 // the calls that the patches change, and this prints what the game saw.
 // Arguments, the game's side: [stage name] [character id] [height], by default home_1001 1001 1.5.
 using System;
+using System.Collections;
 using System.Globalization;
 using System.Reflection;
 using AGA_Office;
@@ -19,7 +20,9 @@ float height = args.Length > 2 ? float.Parse(args[2], CultureInfo.InvariantCultu
 var plugin = new Main();
 typeof(Main).GetMethod("Awake", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(plugin, null);
 
-new ScenarioPlayerHome().createStage(new ScrArg { Str = stage }, new ScrArg());
+// The engine runs the coroutine that createStage hands back.
+IEnumerator stageRun = new ScenarioPlayerHome().createStage(new ScrArg { Str = stage }, new ScrArg());
+while (stageRun.MoveNext()) { }
 Console.WriteLine($"createStage built: {ScenarioPlayerHome.builtStage ?? "(did not run)"}; createHomeStage key: 0x{ScenarioPlayerHome.stageKey:X8}");
 
 var nodes = new CollaboNodeManager();

@@ -295,7 +295,7 @@ namespace AGA_Office
     public class createStage_Patch
     {
         [HarmonyPrefix]
-        public static bool Prefix(ref ScrArg argStage, ref ScrArg argDress)
+        public static bool Prefix(ref ScrArg argStage, ref ScrArg argDress, ref IEnumerator __result)
         {
             // Read on every call, so a config change applies to the next stage that is created.
             string officeChoice = OConfig.SetHomeStage();
@@ -314,7 +314,8 @@ namespace AGA_Office
                     if (customCode.Length == 3)
                     {
                         Test test = new Test();
-                        test.createStageAlt(argStage);
+                        // The caller runs this coroutine in place of the original's.
+                        __result = test.createStageAlt(argStage);
                         // Skips the original createStage entirely. argDress is then not used by
                         // this call.
                         return false;

@@ -1,6 +1,5 @@
 // Stand-in for the game, which can't be had here: plain bodies of its own for the methods that the patches
 // change, each keeping in a public field what it saw, so that the example and the tests can read it.
-using System;
 using System.Collections;
 using PMath;
 using Scenario;
@@ -87,10 +86,11 @@ namespace Scenario.Home
             return createHomeStage(CRC32.compute(argStage.Str, uint.MaxValue));
         }
 
+        // A coroutine, as in the engine: the body runs only when the caller iterates what createStage returns.
         protected IEnumerator createHomeStage(uint key)
         {
             stageKey = key;
-            return Array.Empty<object>().GetEnumerator();
+            yield break;
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -61,7 +62,10 @@ namespace Tests
         private static string Build(string stage)
         {
             ScenarioPlayerHome.builtStage = null;
-            new ScenarioPlayerHome().createStage(new ScrArg { Str = stage }, new ScrArg());
+            ScenarioPlayerHome.stageKey = 0;
+            // Runs the coroutine that createStage hands back, as the engine does.
+            IEnumerator stageRun = new ScenarioPlayerHome().createStage(new ScrArg { Str = stage }, new ScrArg());
+            while (stageRun.MoveNext()) { }
             return ScenarioPlayerHome.builtStage;
         }
 
