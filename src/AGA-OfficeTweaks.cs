@@ -313,9 +313,8 @@ namespace AGA_Office
 
                     if (customCode.Length == 3)
                     {
-                        Test test = new Test();
                         // The caller runs this coroutine in place of the original's.
-                        __result = test.createStageAlt(argStage);
+                        __result = new HomeStageCreator().createStageAlt(argStage);
                         // Skips the original createStage entirely. argDress is then not used by
                         // this call.
                         return false;
@@ -336,7 +335,7 @@ namespace AGA_Office
     /// <summary>
     /// Derives from ScenarioPlayerHome so createHomeStage can be reached from here.
     /// </summary>
-    public class Test : ScenarioPlayerHome
+    public class HomeStageCreator : ScenarioPlayerHome
     {
         public IEnumerator createStageAlt(ScrArg arg)
         {

@@ -76,7 +76,7 @@ namespace Scenario.Home
 {
     public class ScenarioPlayerHome
     {
-        // Where the scene would hold the stage: static, since the alternate path goes through a new Test().
+        // Where the scene would hold the stage: static, since the alternate path goes through a new HomeStageCreator.
         public static string builtStage;
         public static uint stageKey;
 
