@@ -222,7 +222,7 @@ namespace AGA_Office
         {
             if (OConfig.EnableFullsize())
             {
-                __result = ((h >= 0f) ? (h * h * ___hPitchRate_) : 0f);
+                __result = h >= 0f ? h * h * ___hPitchRate_ : 0f;
                 return false;
             }
             else
@@ -309,7 +309,7 @@ namespace AGA_Office
                 {
                     // Written before the length check, so both paths see the rewritten name. An
                     // empty code still yields "home_", which goes to the original.
-                    argStage.Str = ("home_" + customCode);
+                    argStage.Str = "home_" + customCode;
 
                     if (customCode.Length == 3)
                     {
